@@ -1,0 +1,28 @@
+using System;
+using System.Runtime.ExceptionServices;
+using System.Runtime.InteropServices;
+
+namespace msclr.interop
+{
+    internal class NativePointerHandle : context_node_base, IDisposable
+    {
+        private unsafe sbyte* _ptr;
+
+        private unsafe void ReleasePointer()
+        {
+            Module1.amw(_ptr);
+        }
+
+        [HandleProcessCorruptedStateExceptions]
+        protected virtual void Dispose([MarshalAs(UnmanagedType.U1)] bool disposing)
+        {
+            ReleasePointer();
+        }
+
+        public void Dispose()
+        {
+            Dispose(true);
+            GC.SuppressFinalize(this);
+        }
+    }
+}

@@ -1,0 +1,6 @@
+namespace ITMDWrapper
+{
+    public class WrapperStub
+    {
+    }
+}

@@ -1,0 +1,26 @@
+using ITMDWrapper;
+
+namespace ITMDWrapper
+{
+    public class DeviceConnectedEventArgs
+    {
+        public DevicePairingStatus PairingStatus;
+        public bool ServicesStarted;
+
+        /// <summary>
+        /// Constructor
+        /// </summary>
+        public DeviceConnectedEventArgs()
+        {
+            ServicesStarted = false;
+            PairingStatus = DevicePairingStatus.DevicePairingUnknown; 
+        }
+    }
+
+    public class ReadContentThreadArgs
+    {
+        public string source;
+        public uint startPosition;
+        public uint length;
+    }
+}
