@@ -50,5 +50,18 @@ namespace ITMDWrapper
             IntPtr ptr = Marshal.StringToHGlobalUni(str);
             return (char*)ptr.ToPointer();
         }
+
+        /// <summary>
+        /// Convert a CoreFoundation string into a managed string.
+        /// </summary>
+        public unsafe static string CFStringToString(__CFString* str)
+        {
+            byte[] buffer = new byte[Module1.CFStringGetLength(str) * 4 + 1];
+            fixed (byte* data = buffer)
+            {
+                Module1.CFStringGetCString(str, (sbyte*)data, buffer.Length, Module1.kCFStringEncodingUTF8);
+            }
+            return Encoding.UTF8.GetString(buffer, 0, Array.IndexOf(buffer, (byte)0));
+        }
     }
 }

@@ -2,6 +2,11 @@ using System;
 
 namespace ITMDWrapper
 {
+    public enum EDirectoryFileTypes
+    {
+        AllFiles
+    }
+
     public class SDeviceInfo
     {
         public string deviceName = null;

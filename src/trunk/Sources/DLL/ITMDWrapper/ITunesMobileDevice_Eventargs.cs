@@ -2,6 +2,14 @@ using ITMDWrapper;
 
 namespace ITMDWrapper
 {
+    public enum DevicePairingStatus
+    {
+        DevicePairingUnknown,
+        DevicePaired,
+        DevicePairingFailed,
+        DevicePairingValidationFailed
+    }
+
     public class DeviceConnectedEventArgs
     {
         public DevicePairingStatus PairingStatus;

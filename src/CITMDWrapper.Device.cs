@@ -1,0 +1,271 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Reflection;
+using System.Runtime.InteropServices;
+
+namespace ITMDWrapper;
+
+public partial class CITMDWrapper
+{
+	private const int COPY_CHUNK_SIZE = 65536;
+
+	private unsafe void OpenDeviceConnection()
+	{
+		try
+		{
+			dnc = DeviceNotificationCallbackWorker;
+			void* notification = null;
+			Module1.AMDeviceNotificationSubscribe((void*)Marshal.GetFunctionPointerForDelegate(dnc), 0u, 0u, 0u, &notification);
+		}
+		catch (DllNotFoundException ex)
+		{
+			IsMobileDeviceDLLFailedToLoad = true;
+			ReportException(ex);
+		}
+	}
+
+	private unsafe void DeviceNotificationCallbackWorker(am_device_notification_callback_info* info)
+	{
+		DeviceConnectedEventArgs deviceConnectedEventArgs = new DeviceConnectedEventArgs();
+		if (info->msg == 1)
+		{
+			_connectedDevice = info->dev;
+			Module1.AMDeviceConnect(_connectedDevice);
+			deviceConnectedEventArgs.PairingStatus = DevicePairingStatus.DevicePaired;
+			if (Module1.AMDeviceIsPaired(_connectedDevice) != 1 && Module1.AMDevicePair(_connectedDevice) != 0)
+			{
+				deviceConnectedEventArgs.PairingStatus = DevicePairingStatus.DevicePairingFailed;
+			}
+			else if (Module1.AMDeviceValidatePairing(_connectedDevice) != 0)
+			{
+				deviceConnectedEventArgs.PairingStatus = DevicePairingStatus.DevicePairingValidationFailed;
+			}
+			else
+			{
+				Module1.AMDeviceStartSession(_connectedDevice);
+				uint handle = 0u;
+				_deviceIsJailBreaked = Module1.AMDeviceStartService(_connectedDevice, Module1.CFSTR("com.apple.afc2"), &handle, null) == 0;
+				if (!_deviceIsJailBreaked)
+				{
+					Module1.AMDeviceStartService(_connectedDevice, Module1.CFSTR("com.apple.afc"), &handle, null);
+				}
+				_afc_service_connection = handle;
+				afc_connection* connection = null;
+				Module1.AFCConnectionOpen(handle, 0u, &connection);
+				afcConnection = connection;
+				DeviceIdentifier = _copyString(Module1.AMDeviceCopyDeviceIdentifier(_connectedDevice));
+				DeviceName = _copyString((__CFString*)Module1.AMDeviceCopyValue(_connectedDevice, null, Module1.CFSTR("DeviceName")));
+				IOSVersion = _copyString((__CFString*)Module1.AMDeviceCopyValue(_connectedDevice, null, Module1.CFSTR("ProductVersion")));
+				DeviceClass = _copyString((__CFString*)Module1.AMDeviceCopyValue(_connectedDevice, null, Module1.CFSTR("DeviceClass")));
+				_startNotificationProxy();
+				deviceConnectedEventArgs.ServicesStarted = true;
+			}
+			raise_OnDeviceConnectedEvent(deviceConnectedEventArgs);
+		}
+		else if (info->msg == 2 && info->dev == _connectedDevice)
+		{
+			if (_notificationRunning)
+			{
+				StopNotificationProxy();
+			}
+			afcConnection = null;
+			_connectedDevice = null;
+			raise_OnDeviceDisconnectedEvent(deviceConnectedEventArgs);
+		}
+	}
+
+	private static unsafe string _copyString(__CFString* value)
+	{
+		if (value == null)
+		{
+			return null;
+		}
+		string result = WASStringConversions.CFStringToString(value);
+		Module1.CFRelease(value);
+		return result;
+	}
+
+	private static unsafe void _startNotificationProxy()
+	{
+		uint service = 0u;
+		Module1.AMDeviceStartService(_connectedDevice, Module1.CFSTR("com.apple.mobile.notification_proxy"), &service, null);
+		_notificationproxy_service_connection = service;
+		Module1.AMDObserveNotification(service, Module1.CFSTR("com.apple.springboard.deviceWillShutDown"));
+		Module1.AMDObserveNotification(service, Module1.CFSTR("com.apple.mobile.application_installed"));
+		Module1.AMDObserveNotification(service, Module1.CFSTR("com.apple.mobile.application_uninstalled"));
+		_notificationProxyEventHandler = NotificationProxyEventWorker;
+		Module1.AMDListenForNotifications(service, _notificationProxyEventHandler, null);
+		_notificationRunning = true;
+	}
+
+	public static void StopNotificationProxy()
+	{
+		Module1.AMDShutdownNotificationProxy(_notificationproxy_service_connection);
+		_notificationRunning = false;
+	}
+
+	public unsafe List<string> GetDirectoryListing(string path, EDirectoryFileTypes fileTypes)
+	{
+		string directory = _validateSourcePath(path);
+		afc_directory* dir = null;
+		sbyte* text = WASStringConversions.StringToPCHAR(directory);
+		int result = Module1.AFCDirectoryOpen(afcConnection, text, &dir);
+		Module1.amw(text);
+		if (result != 0)
+		{
+			return null;
+		}
+		List<string> list = new List<string>();
+		sbyte* entry = null;
+		while (Module1.AFCDirectoryRead(afcConnection, dir, &entry) == 0 && entry != null)
+		{
+			string name = new string(entry);
+			if (name != "." && name != "..")
+			{
+				list.Add((_readFileInfo(directory + "/" + name, "st_ifmt") == "S_IFDIR") ? (name + "*") : name);
+			}
+		}
+		Module1.AFCDirectoryClose(afcConnection, dir);
+		return list;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public bool IsDirectory(string path)
+	{
+		return _readFileInfo(_validateSourcePath(path), "st_ifmt") == "S_IFDIR";
+	}
+
+	public uint GetFileSize(string path)
+	{
+		string size = _readFileInfo(_validateSourcePath(path), "st_size");
+		return (size == null) ? 0u : ((uint)ulong.Parse(size));
+	}
+
+	private static unsafe string _readFileInfo(string devicePath, string key)
+	{
+		afc_dictionary* info = null;
+		sbyte* text = WASStringConversions.StringToPCHAR(devicePath);
+		int result = Module1.AFCFileInfoOpen(afcConnection, text, &info);
+		Module1.amw(text);
+		if (result != 0)
+		{
+			return null;
+		}
+		string value = null;
+		sbyte* k = null;
+		sbyte* v = null;
+		while (Module1.AFCKeyValueRead(info, &k, &v) == 0 && k != null)
+		{
+			if (new string(k) == key)
+			{
+				value = new string(v);
+			}
+		}
+		Module1.AFCKeyValueClose(info);
+		return value;
+	}
+
+	public unsafe void CreateDirectory(string path)
+	{
+		sbyte* text = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
+		Module1.AFCDirectoryCreate(afcConnection, text);
+		Module1.amw(text);
+	}
+
+	private static unsafe long _openDeviceFile(string path, ulong mode)
+	{
+		long fileRef = 0L;
+		sbyte* text = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
+		int result = Module1.AFCFileRefOpen(afcConnection, text, mode, &fileRef);
+		Module1.amw(text);
+		if (result != 0)
+		{
+			ReportException(new IOException("Cannot open " + path + " on the device (AFC error " + result + ")"));
+			return 0L;
+		}
+		return fileRef;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public unsafe bool GetFile(string source, string destination)
+	{
+		_cancelFileOperation = false;
+		long fileRef = _openDeviceFile(source, 1uL);
+		if (fileRef == 0)
+		{
+			return false;
+		}
+		uint total = GetFileSize(source);
+		uint done = 0u;
+		byte[] buffer = new byte[COPY_CHUNK_SIZE];
+		using (FileStream stream = File.Create(destination))
+		{
+			fixed (byte* data = buffer)
+			{
+				uint length = COPY_CHUNK_SIZE;
+				while (!_cancelFileOperation && Module1.AFCFileRefRead(afcConnection, fileRef, data, &length) == 0 && length != 0)
+				{
+					stream.Write(buffer, 0, (int)length);
+					done += length;
+					raise_OnCopyProgressEvent(total, done, source);
+					length = COPY_CHUNK_SIZE;
+				}
+			}
+		}
+		Module1.AFCFileRefClose(afcConnection, fileRef);
+		if (_cancelFileOperation)
+		{
+			File.Delete(destination);
+			return false;
+		}
+		return true;
+	}
+
+	[return: MarshalAs(UnmanagedType.U1)]
+	public unsafe bool PutFile(FileCopyInfo fci)
+	{
+		_cancelFileOperation = false;
+		string fileName = string.IsNullOrEmpty(fci.FileName) ? Path.GetFileName(fci.FullSourcePath) : fci.FileName;
+		using (FileStream stream = File.OpenRead(fci.FullSourcePath))
+		{
+			long fileRef = _openDeviceFile(fci.DestinationDirectory + "/" + fileName, 3uL);
+			if (fileRef == 0)
+			{
+				return false;
+			}
+			uint total = (uint)stream.Length;
+			uint done = 0u;
+			byte[] buffer = new byte[COPY_CHUNK_SIZE];
+			fixed (byte* data = buffer)
+			{
+				int length;
+				while (!_cancelFileOperation && (length = stream.Read(buffer, 0, COPY_CHUNK_SIZE)) > 0)
+				{
+					Module1.AFCFileRefWrite(afcConnection, fileRef, data, (uint)length);
+					done += (uint)length;
+					raise_OnCopyProgressEvent(total, done, fci.FullSourcePath);
+				}
+			}
+			Module1.AFCFileRefClose(afcConnection, fileRef);
+		}
+		return !_cancelFileOperation;
+	}
+
+	private unsafe void _determineDiskUsage()
+	{
+		WASMobileDeviceDiskUsageByCategory diskUsage = new WASMobileDeviceDiskUsageByCategory();
+		foreach (PropertyInfo property in typeof(WASMobileDeviceDiskUsageByCategory).GetProperties())
+		{
+			void* value = Module1.AMDeviceCopyValue(_connectedDevice, Module1.CFSTR("com.apple.disk_usage"), Module1.CFSTR(property.Name));
+			if (value != null)
+			{
+				long number = 0L;
+				Module1.CFNumberGetValue(value, Module1.kCFNumberSInt64Type, &number);
+				Module1.CFRelease(value);
+				property.SetValue(diskUsage, number, null);
+			}
+		}
+		raise_OnDiskUsageDeterminedEvent(diskUsage);
+	}
+}
