@@ -58,6 +58,7 @@ typedef struct {
     char *observed[MAX_OBSERVED];
     int observedCount;
     volatile int stopped;
+    long offset; /* of the first notifications line not yet read */
     notification_callback callback;
     void *user;
 } service;
@@ -308,13 +309,11 @@ static void *listenForNotifications(void *arg)
     service *s = arg;
     char path[PATH_MAX + 16], line[1024];
     snprintf(path, sizeof path, "%s/notifications", s->root);
-    struct stat st;
-    long offset = stat(path, &st) == 0 ? (long)st.st_size : 0;
     while (!s->stopped) {
         FILE *f = fopen(path, "r");
-        while (f && !s->stopped && fseek(f, offset, SEEK_SET) == 0 && fgets(line, sizeof line, f) &&
+        while (f && !s->stopped && fseek(f, s->offset, SEEK_SET) == 0 && fgets(line, sizeof line, f) &&
                strchr(line, '\n')) {
-            offset = ftell(f);
+            s->offset = ftell(f);
             line[strcspn(line, "\r\n")] = 0;
             for (int i = 0; i < s->observedCount; i++)
                 if (!strcmp(line, s->observed[i])) {
@@ -333,9 +332,13 @@ static void *listenForNotifications(void *arg)
 int AMDListenForNotifications(unsigned proxy, notification_callback callback, void *user)
 {
     service *s = serviceOf(proxy);
+    char path[PATH_MAX + 16];
+    struct stat st;
     pthread_t thread;
     if (!s)
         return ERR;
+    snprintf(path, sizeof path, "%s/notifications", s->root);
+    s->offset = stat(path, &st) == 0 ? (long)st.st_size : 0;
     s->callback = callback;
     s->user = user;
     if (pthread_create(&thread, NULL, listenForNotifications, s))
