@@ -47,7 +47,7 @@ public static class Program
 
 		Directory.CreateDirectory(args[1]);
 		Console.WriteLine("Copy " + args[0] + " to " + args[1] + ": " + (wrapper.GetDirectory(args[0], args[1]) ? "done" : "failed"));
-		string upload = "/" + Path.GetFileName(Path.GetFullPath(args[2]).TrimEnd('/'));
+		string upload = "/" + Path.GetFileName(Path.GetFullPath(args[2]).TrimEnd(Path.DirectorySeparatorChar, Path.AltDirectorySeparatorChar));
 		Console.WriteLine("Copy " + args[2] + " to " + upload + ": " + (wrapper.PutDirectory(args[2], upload) ? "done" : "failed"));
 		Console.WriteLine("Size of " + upload + " on the device: " + wrapper.GetDirectorySize(upload) + " bytes");
 

@@ -136,10 +136,10 @@ public partial class CITMDWrapper
 		return _readFileInfo(_validateSourcePath(path), "st_ifmt") == "S_IFDIR";
 	}
 
-	public uint GetFileSize(string path)
+	public ulong GetFileSize(string path)
 	{
 		string size = _readFileInfo(_validateSourcePath(path), "st_size");
-		return (size == null) ? 0u : ((uint)ulong.Parse(size));
+		return (size == null) ? 0uL : ulong.Parse(size);
 	}
 
 	private static unsafe string _readFileInfo(string devicePath, string key)
@@ -196,15 +196,16 @@ public partial class CITMDWrapper
 		{
 			return false;
 		}
-		uint total = GetFileSize(source);
+		uint total = (uint)GetFileSize(source);
 		uint done = 0u;
 		byte[] buffer = new byte[COPY_CHUNK_SIZE];
+		int result = 0;
 		using (FileStream stream = File.Create(destination))
 		{
 			fixed (byte* data = buffer)
 			{
 				uint length = COPY_CHUNK_SIZE;
-				while (!_cancelFileOperation && Module1.AFCFileRefRead(afcConnection, fileRef, data, &length) == 0 && length != 0)
+				while (!_cancelFileOperation && (result = Module1.AFCFileRefRead(afcConnection, fileRef, data, &length)) == 0 && length != 0)
 				{
 					stream.Write(buffer, 0, (int)length);
 					done += length;
@@ -214,7 +215,7 @@ public partial class CITMDWrapper
 			}
 		}
 		Module1.AFCFileRefClose(afcConnection, fileRef);
-		if (_cancelFileOperation)
+		if (_cancelFileOperation || result != 0)
 		{
 			File.Delete(destination);
 			return false;
@@ -227,6 +228,7 @@ public partial class CITMDWrapper
 	{
 		_cancelFileOperation = false;
 		string fileName = string.IsNullOrEmpty(fci.FileName) ? Path.GetFileName(fci.FullSourcePath) : fci.FileName;
+		int result = 0;
 		using (FileStream stream = File.OpenRead(fci.FullSourcePath))
 		{
 			long fileRef = _openDeviceFile(fci.DestinationDirectory + "/" + fileName, 3uL);
@@ -240,16 +242,15 @@ public partial class CITMDWrapper
 			fixed (byte* data = buffer)
 			{
 				int length;
-				while (!_cancelFileOperation && (length = stream.Read(buffer, 0, COPY_CHUNK_SIZE)) > 0)
+				while (!_cancelFileOperation && (length = stream.Read(buffer, 0, COPY_CHUNK_SIZE)) > 0 && (result = Module1.AFCFileRefWrite(afcConnection, fileRef, data, (uint)length)) == 0)
 				{
-					Module1.AFCFileRefWrite(afcConnection, fileRef, data, (uint)length);
 					done += (uint)length;
 					raise_OnCopyProgressEvent(total, done, fci.FullSourcePath);
 				}
 			}
 			Module1.AFCFileRefClose(afcConnection, fileRef);
 		}
-		return !_cancelFileOperation;
+		return !_cancelFileOperation && result == 0;
 	}
 
 	private unsafe void _determineDiskUsage()

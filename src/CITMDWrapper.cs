@@ -504,7 +504,7 @@ public partial class CITMDWrapper
 		return false;
 	}
 
-	public uint GetDirectorySize(string deviceSource)
+	public ulong GetDirectorySize(string deviceSource)
 	{
 		if (string.IsNullOrEmpty(deviceSource))
 		{
@@ -515,7 +515,7 @@ public partial class CITMDWrapper
 			return 0u;
 		}
 		string text = null;
-		uint num = 0u;
+		ulong num = 0uL;
 		foreach (string directoryListing in GetDirectoryListing(deviceSource, EDirectoryFileTypes.AllFiles))
 		{
 			text = deviceSource + "/" + directoryListing;

@@ -275,6 +275,8 @@ int AFCFileRefOpen(afc_connection *conn, const char *path, unsigned long long mo
 
 int AFCFileRefRead(afc_connection *conn, long long ref, void *buffer, unsigned *length)
 {
+    if (!conn)
+        return ERR;
     ssize_t n = read((int)ref, buffer, *length);
     *length = n > 0 ? (unsigned)n : 0;
     return n < 0 ? ERR : 0;
@@ -282,6 +284,8 @@ int AFCFileRefRead(afc_connection *conn, long long ref, void *buffer, unsigned *
 
 int AFCFileRefWrite(afc_connection *conn, long long ref, const void *buffer, unsigned length)
 {
+    if (!conn)
+        return ERR;
     while (length > 0) {
         ssize_t n = write((int)ref, buffer, length);
         if (n <= 0)

@@ -71,6 +71,11 @@ public class FileOperationTests : DeviceTest
 
 		AssertSameTree(Local, Path.Combine(Device.Media, "Up"));
 		Assert.Equal(71005u, Wrapper.GetDirectorySize("/Up"));
+		using (FileStream video = File.Create(Path.Combine(Device.Media, "Up/sub/video.mov")))
+		{
+			video.SetLength(5368709120L);
+		}
+		Assert.Equal(5368780125uL, Wrapper.GetDirectorySize("/Up"));
 	}
 
 	[Fact]
@@ -94,6 +99,21 @@ public class FileOperationTests : DeviceTest
 		Assert.False(Wrapper.PutFile(new FileCopyInfo(Path.Combine(Local, "up.bin"), "/", 0)));
 		Assert.True(Wrapper.GetFile("/big.bin", destination));
 		Assert.Equal(200000, new FileInfo(destination).Length);
+	}
+
+	[Fact]
+	public void UnpluggingTheDeviceDuringACopyFailsTheCopy()
+	{
+		Device.Plug(StandInDevice.Lockdown);
+		WriteFile(Path.Combine(Device.Media, "big.bin"), 200000);
+		WriteFile(Path.Combine(Local, "up.bin"), 200000);
+		string destination = Path.Combine(Local, "big.bin");
+		Wrapper.OnCopyProgressEvent += (maximum, current, description) => Device.Dispose();
+
+		Assert.False(Wrapper.GetFile("/big.bin", destination));
+		Assert.False(File.Exists(destination));
+		Device.Plug(StandInDevice.Lockdown);
+		Assert.False(Wrapper.PutFile(new FileCopyInfo(Path.Combine(Local, "up.bin"), "/", 0)));
 	}
 
 	[Fact]
