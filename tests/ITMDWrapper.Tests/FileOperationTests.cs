@@ -79,7 +79,7 @@ public class FileOperationTests : DeviceTest
 	}
 
 	[Fact]
-	public void CancellingFromTheProgressHandlerStopsTheCopy()
+	public void CancellingOrUnpluggingFromTheProgressHandlerStopsTheCopy()
 	{
 		Device.Plug(StandInDevice.Lockdown);
 		WriteFile(Path.Combine(Device.Media, "big.bin"), 200000);
@@ -99,17 +99,7 @@ public class FileOperationTests : DeviceTest
 		Assert.False(Wrapper.PutFile(new FileCopyInfo(Path.Combine(Local, "up.bin"), "/", 0)));
 		Assert.True(Wrapper.GetFile("/big.bin", destination));
 		Assert.Equal(200000, new FileInfo(destination).Length);
-	}
-
-	[Fact]
-	public void UnpluggingTheDeviceDuringACopyFailsTheCopy()
-	{
-		Device.Plug(StandInDevice.Lockdown);
-		WriteFile(Path.Combine(Device.Media, "big.bin"), 200000);
-		WriteFile(Path.Combine(Local, "up.bin"), 200000);
-		string destination = Path.Combine(Local, "big.bin");
 		Wrapper.OnCopyProgressEvent += (maximum, current, description) => Device.Dispose();
-
 		Assert.False(Wrapper.GetFile("/big.bin", destination));
 		Assert.False(File.Exists(destination));
 		Device.Plug(StandInDevice.Lockdown);
