@@ -99,7 +99,7 @@ public class FileOperationTests : DeviceTest
 		Assert.False(Wrapper.PutFile(new FileCopyInfo(Path.Combine(Local, "up.bin"), "/", 0)));
 		Assert.True(Wrapper.GetFile("/big.bin", destination));
 		Assert.Equal(200000, new FileInfo(destination).Length);
-		Wrapper.OnCopyProgressEvent += (maximum, current, description) => Device.Dispose();
+		Wrapper.OnCopyProgressEvent += (maximum, current, description) => Device.Unplug();
 		Assert.False(Wrapper.GetFile("/big.bin", destination));
 		Assert.False(File.Exists(destination));
 		Device.Plug(StandInDevice.Lockdown);
