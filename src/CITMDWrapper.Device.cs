@@ -109,9 +109,9 @@ public partial class CITMDWrapper
 	{
 		string directory = _validateSourcePath(path);
 		afc_directory* dir = null;
-		sbyte* text = WASStringConversions.StringToPCHAR(directory);
-		int result = Module1.AFCDirectoryOpen(afcConnection, text, &dir);
-		Module1.amw(text);
+		sbyte* nativePath = WASStringConversions.StringToPCHAR(directory);
+		int result = Module1.AFCDirectoryOpen(afcConnection, nativePath, &dir);
+		Module1.FreePCHAR(nativePath);
 		if (result != 0)
 		{
 			return null;
@@ -145,9 +145,9 @@ public partial class CITMDWrapper
 	private static unsafe string _readFileInfo(string devicePath, string key)
 	{
 		afc_dictionary* info = null;
-		sbyte* text = WASStringConversions.StringToPCHAR(devicePath);
-		int result = Module1.AFCFileInfoOpen(afcConnection, text, &info);
-		Module1.amw(text);
+		sbyte* nativePath = WASStringConversions.StringToPCHAR(devicePath);
+		int result = Module1.AFCFileInfoOpen(afcConnection, nativePath, &info);
+		Module1.FreePCHAR(nativePath);
 		if (result != 0)
 		{
 			return null;
@@ -168,17 +168,17 @@ public partial class CITMDWrapper
 
 	public unsafe void CreateDirectory(string path)
 	{
-		sbyte* text = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
-		Module1.AFCDirectoryCreate(afcConnection, text);
-		Module1.amw(text);
+		sbyte* nativePath = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
+		Module1.AFCDirectoryCreate(afcConnection, nativePath);
+		Module1.FreePCHAR(nativePath);
 	}
 
 	private static unsafe long _openDeviceFile(string path, ulong mode)
 	{
 		long fileRef = 0L;
-		sbyte* text = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
-		int result = Module1.AFCFileRefOpen(afcConnection, text, mode, &fileRef);
-		Module1.amw(text);
+		sbyte* nativePath = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
+		int result = Module1.AFCFileRefOpen(afcConnection, nativePath, mode, &fileRef);
+		Module1.FreePCHAR(nativePath);
 		if (result != 0)
 		{
 			ReportException(new IOException("Cannot open " + path + " on the device (AFC error " + result + ")"));

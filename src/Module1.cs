@@ -38,7 +38,7 @@ internal static class Module1
 	/// <summary>
 	/// Frees a string that WASStringConversions.StringToPCHAR allocated.
 	/// </summary>
-	public static unsafe void amw(sbyte* ptr)
+	public static unsafe void FreePCHAR(sbyte* ptr)
 	{
 		Marshal.FreeHGlobal((nint)ptr);
 	}
@@ -48,9 +48,9 @@ internal static class Module1
 	/// </summary>
 	public static unsafe __CFString* CFSTR(string str)
 	{
-		sbyte* text = WASStringConversions.StringToPCHAR(str);
-		__CFString* result = __CFStringMakeConstantString(text);
-		amw(text);
+		sbyte* cString = WASStringConversions.StringToPCHAR(str);
+		__CFString* result = __CFStringMakeConstantString(cString);
+		FreePCHAR(cString);
 		return result;
 	}
 
