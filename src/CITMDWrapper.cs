@@ -390,9 +390,9 @@ public partial class CITMDWrapper
 
 	public void AttemptConnect()
 	{
-		Thread obj = new Thread(OpenDeviceConnection);
-		obj.SetApartmentState(ApartmentState.STA);
-		obj.Start();
+		Thread thread = new Thread(OpenDeviceConnection);
+		thread.SetApartmentState(ApartmentState.STA);
+		thread.Start();
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -425,26 +425,21 @@ public partial class CITMDWrapper
 					{
 						continue;
 					}
-					char[] trimChars = new char[1] { '*' };
-					string text = source + "/" + item.Trim(trimChars);
-					if (IsDirectory(text))
+					string path = source + "/" + item.Trim('*');
+					if (IsDirectory(path))
 					{
-						trimChars = new char[1] { '*' };
-						if (!Directory.Exists(destination + "\\" + item.Trim(trimChars)))
+						if (!Directory.Exists(destination + "\\" + item.Trim('*')))
 						{
-							trimChars = new char[1] { '*' };
-							Directory.CreateDirectory(destination + "\\" + item.Trim(trimChars));
+							Directory.CreateDirectory(destination + "\\" + item.Trim('*'));
 						}
-						trimChars = new char[1] { '*' };
-						if (!GetDirectory(text, destination + "\\" + item.Trim(trimChars)))
+						if (!GetDirectory(path, destination + "\\" + item.Trim('*')))
 						{
 							return false;
 						}
 					}
 					else
 					{
-						char[] trimChars2 = new char[1] { '*' };
-						if (!GetFile(text, destination + "\\" + item.Trim(trimChars2)))
+						if (!GetFile(path, destination + "\\" + item.Trim('*')))
 						{
 							return false;
 						}
@@ -476,8 +471,7 @@ public partial class CITMDWrapper
 			string[] files = Directory.GetFiles(source, "*");
 			string[] directories = Directory.GetDirectories(source, "*");
 			CreateDirectory(destination);
-			string[] array = files;
-			foreach (string sourceFilePath in array)
+			foreach (string sourceFilePath in files)
 			{
 				FileCopyInfo fci = new FileCopyInfo(sourceFilePath, destination, 0);
 				if (!PutFile(fci))
@@ -485,12 +479,11 @@ public partial class CITMDWrapper
 					return false;
 				}
 			}
-			array = directories;
-			foreach (string text in array)
+			foreach (string directory in directories)
 			{
-				string destination2 = destination + "/" + Path.GetFileName(text);
-				CreateDirectory(destination2);
-				if (!PutDirectory(text, destination2))
+				string subDestination = destination + "/" + Path.GetFileName(directory);
+				CreateDirectory(subDestination);
+				if (!PutDirectory(directory, subDestination))
 				{
 					return false;
 				}
@@ -514,23 +507,22 @@ public partial class CITMDWrapper
 		{
 			return 0u;
 		}
-		string text = null;
-		ulong num = 0uL;
-		foreach (string directoryListing in GetDirectoryListing(deviceSource, EDirectoryFileTypes.AllFiles))
+		string path = null;
+		ulong size = 0uL;
+		foreach (string item in GetDirectoryListing(deviceSource, EDirectoryFileTypes.AllFiles))
 		{
-			text = deviceSource + "/" + directoryListing;
-			char[] trimChars = new char[1] { '*' };
-			text = text.TrimEnd(trimChars);
-			if (IsDirectory(text))
+			path = deviceSource + "/" + item;
+			path = path.TrimEnd('*');
+			if (IsDirectory(path))
 			{
-				num += GetDirectorySize(text);
+				size += GetDirectorySize(path);
 			}
 			else
 			{
-				num += GetFileSize(text);
+				size += GetFileSize(path);
 			}
 		}
-		return num;
+		return size;
 	}
 
 	public void CancelFileOperation()
