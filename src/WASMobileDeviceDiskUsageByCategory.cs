@@ -148,15 +148,11 @@ namespace ITMDWrapper
                                         - NotesUsage - PhotosUsage - CameraUsage - VoiceMailUsage) + "\r\n";
             strOut = strOut + "\r\n";
 
-            long lTotal_DataCapacity = TotalDataCapacity;
-            strOut = strOut + "TotalDataCapacity          : " + Module1.getFileSizeVersion2(lTotal_DataCapacity) + "\r\n";
+            strOut = strOut + "TotalDataCapacity          : " + Module1.getFileSizeVersion2(TotalDataCapacity) + "\r\n";
 
-            long lTotal_DataAvailable = TotalDataAvailable;
-            strOut = strOut + "TotalDataAvailable         : " + Module1.getFileSizeVersion2(lTotal_DataAvailable) + "\r\n";
+            strOut = strOut + "TotalDataAvailable         : " + Module1.getFileSizeVersion2(TotalDataAvailable) + "\r\n";
 
-            long lTotal_DataCapacity1 = TotalDataCapacity;
-            long lTotal_DataAvailable1 = TotalDataAvailable;
-            strOut = strOut + "TotalData Used             : " + Module1.getFileSizeVersion2(lTotal_DataCapacity1 - lTotal_DataAvailable1) + "\r\n";
+            strOut = strOut + "TotalData Used             : " + Module1.getFileSizeVersion2(TotalDataCapacity - TotalDataAvailable) + "\r\n";
 
             return strOut + "\r\n";
         }

@@ -26,7 +26,6 @@ namespace ITMDWrapper
                 int NativeBuffSize = Marshal.SizeOf(UniEncBytes[0]) + ByteLength;
 
                 Ptr = Marshal.AllocHGlobal(NativeBuffSize);
-                IntPtr pTemp = Ptr;
                 Marshal.Copy(UniEncBytes, 0, Ptr, UniEncBytes.Length);
                 Marshal.WriteByte(Ptr, NativeBuffSize - 1, 0);
 
@@ -42,7 +41,7 @@ namespace ITMDWrapper
 
         public unsafe static sbyte* StringToPCHAR(string str)
         {
-            return (sbyte*)(IntPtr)Marshal.StringToHGlobalAnsi(str);
+            return (sbyte*)Marshal.StringToHGlobalAnsi(str);
         }
 
         public unsafe static char* StringToWPCHAR(string str)
