@@ -398,9 +398,7 @@ public partial class CITMDWrapper
 	[return: MarshalAs(UnmanagedType.U1)]
 	public bool GetFile(FileCopyInfo fci)
 	{
-		string sourcePath = fci.FullSourcePath;
-		string destinationDirectory = fci.DestinationDirectory;
-		return GetFile(sourcePath, destinationDirectory + "\\" + fci.FileName);
+		return GetFile(fci.FullSourcePath, fci.DestinationDirectory + "\\" + fci.FileName);
 	}
 
 	[return: MarshalAs(UnmanagedType.U1)]
@@ -631,9 +629,9 @@ public partial class CITMDWrapper
 
 	private static unsafe void NotificationProxyEventWorker(__CFString* str, void* user)
 	{
-		string text = WASStringConversions.CFStringToString(str);
-		Console.WriteLine("Device Notification Received : " + text);
-		if (text == "com.apple.springboard.deviceWillShutDown")
+		string notification = WASStringConversions.CFStringToString(str);
+		Console.WriteLine("Device Notification Received : " + notification);
+		if (notification == "com.apple.springboard.deviceWillShutDown")
 		{
 			StopNotificationProxy();
 		}
@@ -642,7 +640,7 @@ public partial class CITMDWrapper
 			EventHandler<string> eventHandler = _onNotificationReceived;
 			if (eventHandler != null)
 			{
-				eventHandler(null, text);
+				eventHandler(null, notification);
 			}
 		}
 	}
