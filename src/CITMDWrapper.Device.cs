@@ -16,7 +16,7 @@ public partial class CITMDWrapper
 		{
 			dnc = DeviceNotificationCallbackWorker;
 			void* notification = null;
-			Module1.AMDeviceNotificationSubscribe((void*)Marshal.GetFunctionPointerForDelegate(dnc), 0u, 0u, 0u, &notification);
+			NativeMethods.AMDeviceNotificationSubscribe((void*)Marshal.GetFunctionPointerForDelegate(dnc), 0u, 0u, 0u, &notification);
 		}
 		catch (DllNotFoundException ex)
 		{
@@ -31,33 +31,33 @@ public partial class CITMDWrapper
 		if (info->msg == 1)
 		{
 			_connectedDevice = info->dev;
-			Module1.AMDeviceConnect(_connectedDevice);
+			NativeMethods.AMDeviceConnect(_connectedDevice);
 			deviceConnectedEventArgs.PairingStatus = DevicePairingStatus.DevicePaired;
-			if (Module1.AMDeviceIsPaired(_connectedDevice) != 1 && Module1.AMDevicePair(_connectedDevice) != 0)
+			if (NativeMethods.AMDeviceIsPaired(_connectedDevice) != 1 && NativeMethods.AMDevicePair(_connectedDevice) != 0)
 			{
 				deviceConnectedEventArgs.PairingStatus = DevicePairingStatus.DevicePairingFailed;
 			}
-			else if (Module1.AMDeviceValidatePairing(_connectedDevice) != 0)
+			else if (NativeMethods.AMDeviceValidatePairing(_connectedDevice) != 0)
 			{
 				deviceConnectedEventArgs.PairingStatus = DevicePairingStatus.DevicePairingValidationFailed;
 			}
 			else
 			{
-				Module1.AMDeviceStartSession(_connectedDevice);
+				NativeMethods.AMDeviceStartSession(_connectedDevice);
 				uint handle = 0u;
-				_deviceIsJailBreaked = Module1.AMDeviceStartService(_connectedDevice, Module1.CFSTR("com.apple.afc2"), &handle, null) == 0;
+				_deviceIsJailBreaked = NativeMethods.AMDeviceStartService(_connectedDevice, NativeMethods.CFSTR("com.apple.afc2"), &handle, null) == 0;
 				if (!_deviceIsJailBreaked)
 				{
-					Module1.AMDeviceStartService(_connectedDevice, Module1.CFSTR("com.apple.afc"), &handle, null);
+					NativeMethods.AMDeviceStartService(_connectedDevice, NativeMethods.CFSTR("com.apple.afc"), &handle, null);
 				}
 				_afc_service_connection = handle;
 				afc_connection* connection = null;
-				Module1.AFCConnectionOpen(handle, 0u, &connection);
+				NativeMethods.AFCConnectionOpen(handle, 0u, &connection);
 				afcConnection = connection;
-				DeviceIdentifier = _copyString(Module1.AMDeviceCopyDeviceIdentifier(_connectedDevice));
-				DeviceName = _copyString((__CFString*)Module1.AMDeviceCopyValue(_connectedDevice, null, Module1.CFSTR("DeviceName")));
-				IOSVersion = _copyString((__CFString*)Module1.AMDeviceCopyValue(_connectedDevice, null, Module1.CFSTR("ProductVersion")));
-				DeviceClass = _copyString((__CFString*)Module1.AMDeviceCopyValue(_connectedDevice, null, Module1.CFSTR("DeviceClass")));
+				DeviceIdentifier = _copyString(NativeMethods.AMDeviceCopyDeviceIdentifier(_connectedDevice));
+				DeviceName = _copyString((__CFString*)NativeMethods.AMDeviceCopyValue(_connectedDevice, null, NativeMethods.CFSTR("DeviceName")));
+				IOSVersion = _copyString((__CFString*)NativeMethods.AMDeviceCopyValue(_connectedDevice, null, NativeMethods.CFSTR("ProductVersion")));
+				DeviceClass = _copyString((__CFString*)NativeMethods.AMDeviceCopyValue(_connectedDevice, null, NativeMethods.CFSTR("DeviceClass")));
 				_startNotificationProxy();
 				deviceConnectedEventArgs.ServicesStarted = true;
 			}
@@ -82,26 +82,26 @@ public partial class CITMDWrapper
 			return null;
 		}
 		string result = WASStringConversions.CFStringToString(value);
-		Module1.CFRelease(value);
+		NativeMethods.CFRelease(value);
 		return result;
 	}
 
 	private static unsafe void _startNotificationProxy()
 	{
 		uint service = 0u;
-		Module1.AMDeviceStartService(_connectedDevice, Module1.CFSTR("com.apple.mobile.notification_proxy"), &service, null);
+		NativeMethods.AMDeviceStartService(_connectedDevice, NativeMethods.CFSTR("com.apple.mobile.notification_proxy"), &service, null);
 		_notificationproxy_service_connection = service;
-		Module1.AMDObserveNotification(service, Module1.CFSTR("com.apple.springboard.deviceWillShutDown"));
-		Module1.AMDObserveNotification(service, Module1.CFSTR("com.apple.mobile.application_installed"));
-		Module1.AMDObserveNotification(service, Module1.CFSTR("com.apple.mobile.application_uninstalled"));
+		NativeMethods.AMDObserveNotification(service, NativeMethods.CFSTR("com.apple.springboard.deviceWillShutDown"));
+		NativeMethods.AMDObserveNotification(service, NativeMethods.CFSTR("com.apple.mobile.application_installed"));
+		NativeMethods.AMDObserveNotification(service, NativeMethods.CFSTR("com.apple.mobile.application_uninstalled"));
 		_notificationProxyEventHandler = NotificationProxyEventWorker;
-		Module1.AMDListenForNotifications(service, _notificationProxyEventHandler, null);
+		NativeMethods.AMDListenForNotifications(service, _notificationProxyEventHandler, null);
 		_notificationRunning = true;
 	}
 
 	public static void StopNotificationProxy()
 	{
-		Module1.AMDShutdownNotificationProxy(_notificationproxy_service_connection);
+		NativeMethods.AMDShutdownNotificationProxy(_notificationproxy_service_connection);
 		_notificationRunning = false;
 	}
 
@@ -110,15 +110,15 @@ public partial class CITMDWrapper
 		string directory = _validateSourcePath(path);
 		afc_directory* dir = null;
 		sbyte* nativePath = WASStringConversions.StringToPCHAR(directory);
-		int result = Module1.AFCDirectoryOpen(afcConnection, nativePath, &dir);
-		Module1.FreePCHAR(nativePath);
+		int result = NativeMethods.AFCDirectoryOpen(afcConnection, nativePath, &dir);
+		NativeMethods.FreePCHAR(nativePath);
 		if (result != 0)
 		{
 			return null;
 		}
 		List<string> list = new List<string>();
 		sbyte* entry = null;
-		while (Module1.AFCDirectoryRead(afcConnection, dir, &entry) == 0 && entry != null)
+		while (NativeMethods.AFCDirectoryRead(afcConnection, dir, &entry) == 0 && entry != null)
 		{
 			string name = new string(entry);
 			if (name != "." && name != "..")
@@ -126,7 +126,7 @@ public partial class CITMDWrapper
 				list.Add((_readFileInfo(directory + "/" + name, "st_ifmt") == "S_IFDIR") ? (name + "*") : name);
 			}
 		}
-		Module1.AFCDirectoryClose(afcConnection, dir);
+		NativeMethods.AFCDirectoryClose(afcConnection, dir);
 		return list;
 	}
 
@@ -146,8 +146,8 @@ public partial class CITMDWrapper
 	{
 		afc_dictionary* info = null;
 		sbyte* nativePath = WASStringConversions.StringToPCHAR(devicePath);
-		int result = Module1.AFCFileInfoOpen(afcConnection, nativePath, &info);
-		Module1.FreePCHAR(nativePath);
+		int result = NativeMethods.AFCFileInfoOpen(afcConnection, nativePath, &info);
+		NativeMethods.FreePCHAR(nativePath);
 		if (result != 0)
 		{
 			return null;
@@ -155,30 +155,30 @@ public partial class CITMDWrapper
 		string value = null;
 		sbyte* k = null;
 		sbyte* v = null;
-		while (Module1.AFCKeyValueRead(info, &k, &v) == 0 && k != null)
+		while (NativeMethods.AFCKeyValueRead(info, &k, &v) == 0 && k != null)
 		{
 			if (new string(k) == key)
 			{
 				value = new string(v);
 			}
 		}
-		Module1.AFCKeyValueClose(info);
+		NativeMethods.AFCKeyValueClose(info);
 		return value;
 	}
 
 	public unsafe void CreateDirectory(string path)
 	{
 		sbyte* nativePath = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
-		Module1.AFCDirectoryCreate(afcConnection, nativePath);
-		Module1.FreePCHAR(nativePath);
+		NativeMethods.AFCDirectoryCreate(afcConnection, nativePath);
+		NativeMethods.FreePCHAR(nativePath);
 	}
 
 	private static unsafe long _openDeviceFile(string path, ulong mode)
 	{
 		long fileRef = 0L;
 		sbyte* nativePath = WASStringConversions.StringToPCHAR(_validateSourcePath(path));
-		int result = Module1.AFCFileRefOpen(afcConnection, nativePath, mode, &fileRef);
-		Module1.FreePCHAR(nativePath);
+		int result = NativeMethods.AFCFileRefOpen(afcConnection, nativePath, mode, &fileRef);
+		NativeMethods.FreePCHAR(nativePath);
 		if (result != 0)
 		{
 			ReportException(new IOException("Cannot open " + path + " on the device (AFC error " + result + ")"));
@@ -205,7 +205,7 @@ public partial class CITMDWrapper
 			fixed (byte* data = buffer)
 			{
 				uint length = COPY_CHUNK_SIZE;
-				while (!_cancelFileOperation && (result = Module1.AFCFileRefRead(afcConnection, fileRef, data, &length)) == 0 && length != 0)
+				while (!_cancelFileOperation && (result = NativeMethods.AFCFileRefRead(afcConnection, fileRef, data, &length)) == 0 && length != 0)
 				{
 					stream.Write(buffer, 0, (int)length);
 					done += length;
@@ -214,7 +214,7 @@ public partial class CITMDWrapper
 				}
 			}
 		}
-		Module1.AFCFileRefClose(afcConnection, fileRef);
+		NativeMethods.AFCFileRefClose(afcConnection, fileRef);
 		if (_cancelFileOperation || result != 0)
 		{
 			File.Delete(destination);
@@ -242,13 +242,13 @@ public partial class CITMDWrapper
 			fixed (byte* data = buffer)
 			{
 				int length;
-				while (!_cancelFileOperation && (length = stream.Read(buffer, 0, COPY_CHUNK_SIZE)) > 0 && (result = Module1.AFCFileRefWrite(afcConnection, fileRef, data, (uint)length)) == 0)
+				while (!_cancelFileOperation && (length = stream.Read(buffer, 0, COPY_CHUNK_SIZE)) > 0 && (result = NativeMethods.AFCFileRefWrite(afcConnection, fileRef, data, (uint)length)) == 0)
 				{
 					done += (uint)length;
 					raise_OnCopyProgressEvent(total, done, fci.FullSourcePath);
 				}
 			}
-			Module1.AFCFileRefClose(afcConnection, fileRef);
+			NativeMethods.AFCFileRefClose(afcConnection, fileRef);
 		}
 		return !_cancelFileOperation && result == 0;
 	}
@@ -258,12 +258,12 @@ public partial class CITMDWrapper
 		WASMobileDeviceDiskUsageByCategory diskUsage = new WASMobileDeviceDiskUsageByCategory();
 		foreach (PropertyInfo property in typeof(WASMobileDeviceDiskUsageByCategory).GetProperties())
 		{
-			void* value = Module1.AMDeviceCopyValue(_connectedDevice, Module1.CFSTR("com.apple.disk_usage"), Module1.CFSTR(property.Name));
+			void* value = NativeMethods.AMDeviceCopyValue(_connectedDevice, NativeMethods.CFSTR("com.apple.disk_usage"), NativeMethods.CFSTR(property.Name));
 			if (value != null)
 			{
 				long number = 0L;
-				Module1.CFNumberGetValue(value, Module1.kCFNumberSInt64Type, &number);
-				Module1.CFRelease(value);
+				NativeMethods.CFNumberGetValue(value, NativeMethods.kCFNumberSInt64Type, &number);
+				NativeMethods.CFRelease(value);
 				property.SetValue(diskUsage, number, null);
 			}
 		}

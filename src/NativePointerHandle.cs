@@ -10,7 +10,7 @@ namespace msclr.interop
 
         private unsafe void ReleasePointer()
         {
-            Module1.FreePCHAR(_ptr);
+            NativeMethods.FreePCHAR(_ptr);
         }
 
         [HandleProcessCorruptedStateExceptions]

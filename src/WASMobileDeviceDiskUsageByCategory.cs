@@ -133,26 +133,26 @@ namespace ITMDWrapper
         {
             string strOut = "";
 
-            strOut = strOut + "Camera Usage               : " + Module1.getFileSizeVersion2(CameraUsage) + "\r\n";
-            strOut = strOut + "Photo Usage                : " + Module1.getFileSizeVersion2(PhotosUsage) + "\r\n";
-            strOut = strOut + "Documents & Data           : " + Module1.getFileSizeVersion2(TotalAppDocumentsUsage
+            strOut = strOut + "Camera Usage               : " + NativeMethods.getFileSizeVersion2(CameraUsage) + "\r\n";
+            strOut = strOut + "Photo Usage                : " + NativeMethods.getFileSizeVersion2(PhotosUsage) + "\r\n";
+            strOut = strOut + "Documents & Data           : " + NativeMethods.getFileSizeVersion2(TotalAppDocumentsUsage
                                                                                 + VoiceMailUsage + NotesUsage + CalendarUsage + MediaCacheUsage + WebAppCacheUsage) + "\r\n";
-            strOut = strOut + "Apps                       : " + Module1.getFileSizeVersion2(TotalAppExeUsage) + "\r\n";
-            strOut = strOut + "Media Library Usage        : " + Module1.getFileSizeVersion2(MediaLibraryUsage) + "\r\n";
-            strOut = strOut + "Media Library Stream Usage : " + Module1.getFileSizeVersion2(MediaLibraryStreamingCacheUsage) + "\r\n";
-            strOut = strOut + "Books Usage                : " + Module1.getFileSizeVersion2(BooksUsage) + "\r\n";
+            strOut = strOut + "Apps                       : " + NativeMethods.getFileSizeVersion2(TotalAppExeUsage) + "\r\n";
+            strOut = strOut + "Media Library Usage        : " + NativeMethods.getFileSizeVersion2(MediaLibraryUsage) + "\r\n";
+            strOut = strOut + "Media Library Stream Usage : " + NativeMethods.getFileSizeVersion2(MediaLibraryStreamingCacheUsage) + "\r\n";
+            strOut = strOut + "Books Usage                : " + NativeMethods.getFileSizeVersion2(BooksUsage) + "\r\n";
 
-            strOut = strOut + "Other : " + Module1.getFileSizeVersion2(TotalDataCapacity - TotalDataAvailable
+            strOut = strOut + "Other : " + NativeMethods.getFileSizeVersion2(TotalDataCapacity - TotalDataAvailable
                                         - BooksUsage - MediaLibraryStreamingCacheUsage - MediaLibraryUsage - TotalAppExeUsage 
                                         - TotalAppDocumentsUsage - WebAppCacheUsage - MediaCacheUsage - CalendarUsage 
                                         - NotesUsage - PhotosUsage - CameraUsage - VoiceMailUsage) + "\r\n";
             strOut = strOut + "\r\n";
 
-            strOut = strOut + "TotalDataCapacity          : " + Module1.getFileSizeVersion2(TotalDataCapacity) + "\r\n";
+            strOut = strOut + "TotalDataCapacity          : " + NativeMethods.getFileSizeVersion2(TotalDataCapacity) + "\r\n";
 
-            strOut = strOut + "TotalDataAvailable         : " + Module1.getFileSizeVersion2(TotalDataAvailable) + "\r\n";
+            strOut = strOut + "TotalDataAvailable         : " + NativeMethods.getFileSizeVersion2(TotalDataAvailable) + "\r\n";
 
-            strOut = strOut + "TotalData Used             : " + Module1.getFileSizeVersion2(TotalDataCapacity - TotalDataAvailable) + "\r\n";
+            strOut = strOut + "TotalData Used             : " + NativeMethods.getFileSizeVersion2(TotalDataCapacity - TotalDataAvailable) + "\r\n";
 
             return strOut + "\r\n";
         }

@@ -55,10 +55,10 @@ namespace ITMDWrapper
         /// </summary>
         public unsafe static string CFStringToString(__CFString* str)
         {
-            byte[] buffer = new byte[Module1.CFStringGetLength(str) * 4 + 1];
+            byte[] buffer = new byte[NativeMethods.CFStringGetLength(str) * 4 + 1];
             fixed (byte* data = buffer)
             {
-                Module1.CFStringGetCString(str, (sbyte*)data, buffer.Length, Module1.kCFStringEncodingUTF8);
+                NativeMethods.CFStringGetCString(str, (sbyte*)data, buffer.Length, NativeMethods.kCFStringEncodingUTF8);
             }
             return Encoding.UTF8.GetString(buffer, 0, Array.IndexOf(buffer, (byte)0));
         }

@@ -12,13 +12,13 @@ namespace std
         [SpecialName]
         public static unsafe void CopyFrom(exception_ptr* target, exception_ptr* other)
         {
-            Module1.__ExceptionPtrCopy(target, other);
+            NativeMethods.__ExceptionPtrCopy(target, other);
         }
 
         [SpecialName]
         public static unsafe void Destroy(exception_ptr* target)
         {
-            Module1.__ExceptionPtrDestroy(target);
+            NativeMethods.__ExceptionPtrDestroy(target);
         }
     }
 }

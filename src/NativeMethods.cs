@@ -5,7 +5,7 @@ using ITMDWrapper;
 /// The C++ side of the wrapper: its helper functions and the imports of Apple's
 /// iTunesMobileDevice and CoreFoundation libraries.
 /// </summary>
-internal static class Module1
+internal static class NativeMethods
 {
 	private const string ITunesMobileDevice = "iTunesMobileDevice.dll";
 
